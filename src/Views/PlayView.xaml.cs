@@ -1,0 +1,11 @@
+using System.Windows.Controls;
+
+namespace EliteClient.Launcher.Views;
+
+public partial class PlayView : UserControl
+{
+    public PlayView()
+    {
+        InitializeComponent();
+    }
+}
