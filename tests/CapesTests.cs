@@ -23,10 +23,10 @@ public class CapesTests : LauncherTest
     private static string Gif(int width, int height) => ImageFile("cape.gif",
         [(byte)'G', (byte)'I', (byte)'F', (byte)'8', (byte)'9', (byte)'a', (byte)width, (byte)(width >> 8), (byte)height, (byte)(height >> 8)]);
 
-    /// <summary>An APP0 segment to skip, then the frame header with the size.</summary>
+    /// <summary>An ordinary JFIF APP0 segment to skip, then the frame header with the size.</summary>
     private static string Jpg(int width, int height) => ImageFile("cape.jpg",
     [
-        0xFF, 0xD8, 0xFF, 0xE0, 0, 32, .. new byte[30],
+        0xFF, 0xD8, 0xFF, 0xE0, 0, 16, (byte)'J', (byte)'F', (byte)'I', (byte)'F', 0, 1, 1, 0, 0, 1, 0, 1, 0, 0,
         0xFF, 0xC0, 0, 11, 8, (byte)(height >> 8), (byte)height, (byte)(width >> 8), (byte)width, 1, 1, 0x11, 0,
     ]);
 

@@ -111,6 +111,8 @@ public class CapeService
             }
         }
 
+        // A cape saved again under a path queued for deletion must not be deleted later.
+        _settingsService.Settings.PendingCapeDeletes?.RemoveAll(p => string.Equals(p, dest, StringComparison.OrdinalIgnoreCase));
         _settingsService.Settings.SelectedCapePath = dest;
         _settingsService.Save();
 
@@ -154,6 +156,8 @@ public class CapeService
 
             if (header[0] == 0xFF && header[1] == 0xD8)
             {
+                // The header read went past the SOI marker, so the scan starts right after it.
+                stream.Position = 2;
                 while (true)
                 {
                     int b = stream.ReadByte();
