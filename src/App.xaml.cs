@@ -13,10 +13,9 @@ public partial class App : Application
 
     protected override async void OnStartup(StartupEventArgs e)
     {
-        bool createdNew;
         // The named mutex is shared by every process that uses this name. createdNew is false when
         // another launcher already holds it, and then this process does not own it.
-        _singleInstanceMutex = new Mutex(true, SingleInstanceMutexName, out createdNew);
+        _singleInstanceMutex = new Mutex(true, SingleInstanceMutexName, out bool createdNew);
 
         if (!createdNew)
         {
@@ -44,10 +43,10 @@ public partial class App : Application
             {
                 string localVersion = string.IsNullOrWhiteSpace(updateCheck.LocalVersion)
                     ? "unbekannt"
-                    : updateCheck.LocalVersion!;
+                    : updateCheck.LocalVersion;
                 string serverVersion = string.IsNullOrWhiteSpace(updateCheck.ServerVersion)
                     ? "unbekannt"
-                    : updateCheck.ServerVersion!;
+                    : updateCheck.ServerVersion;
 
                 var prompt = new UpdatePromptWindow(localVersion, serverVersion);
                 prompt.ShowDialog();
