@@ -195,15 +195,14 @@ public class CapeService
                         if (precision == -1 || heightHi == -1 || heightLo == -1 || widthHi == -1 || widthLo == -1)
                             return false;
 
-                        int height = ((heightHi << 8) | heightLo);
-                        int width = ((widthHi << 8) | widthLo);
+                        int height = (heightHi << 8) | heightLo;
+                        int width = (widthHi << 8) | widthLo;
                         return IsWithinLimit(width, height);
                     }
 
-                    int toSkip = length - 2;
                     // Seeking past the end is allowed, and the next ReadByte then returns -1 and
                     // rejects the file.
-                    stream.Seek(toSkip, SeekOrigin.Current);
+                    stream.Seek(length - 2, SeekOrigin.Current);
                 }
             }
 
